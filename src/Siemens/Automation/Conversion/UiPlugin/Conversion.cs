@@ -1,0 +1,9 @@
+namespace Siemens.Automation.Conversion.UiPlugin
+{
+    /// <summary>
+    /// This class declares no members.
+    /// </summary>
+    class Conversion
+    {
+    }
+}
