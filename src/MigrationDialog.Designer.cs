@@ -8,12 +8,7 @@ using Siemens.Automation.Basics;
 using Siemens.Automation.UI.Theming;
 using Siemens.Automation.CommonServices;
 using Siemens.Automation.Conversion.UiPlugin;
-using Siemens.Automation.DataExchange.Scope;
 
-using Siemens.Automation.DataExchange;
-using Siemens.Automation.DataExchange.Data;
-using Siemens.Automation.DataExchange.UiPlugin;
-using Siemens.Automation.WorkflowEngine;
 using Siemens.Automation.ObjectFrame;
 using Siemens.Automation.FrameApplication;
 

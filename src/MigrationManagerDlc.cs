@@ -8,10 +8,8 @@ using Siemens.Automation.CommonServices;
 
 using Siemens.Automation.ObjectFrame;
 
-using Siemens.Automation.ObjectFrame.Descriptions;
 
 using Siemens.Automation.UI.Controls;
-using Siemens.Automation.UI.Controls.Property.Values;
 using Siemens.Automation.UI.Controls.Utils;
 
 using Siemens.Simatic.HwConfiguration.Model;
