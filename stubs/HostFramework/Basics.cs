@@ -89,11 +89,11 @@ namespace Siemens.Automation.Basics
     public static class PlatformEnvironment
     {
         /// <summary>
-        /// The application directory: where the host framework's assembly lies.
+        /// The application directory.
         /// </summary>
         public static string BinDirectory
         {
-            get { return Path.GetDirectoryName(typeof(PlatformEnvironment).Assembly.Location); }
+            get { return AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar); }
         }
     }
 }

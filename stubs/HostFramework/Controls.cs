@@ -22,6 +22,16 @@ namespace Siemens.Automation.UI.Controls
         {
             set { Text = value.ToString(); }
         }
+
+        /// <summary>
+        /// The host's buttons paint their own text, so that it shows on low buttons too.
+        /// </summary>
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+            TextRenderer.DrawText(e.Graphics, Text, Font, ClientRectangle, Enabled ? ForeColor : SystemColors.GrayText,
+                TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoClipping);
+        }
     }
 
     public class Label : System.Windows.Forms.Label

@@ -1,0 +1,263 @@
+// Plain stand-in for the host framework's run time: the root working context, the DLC manager and
+// the services the plug-in loads by name, each doing its plain work in memory.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using Siemens.Automation.Basics;
+using Siemens.Automation.Basics.Browsing;
+
+namespace Siemens.Automation.Basics
+{
+    public class WorkingContext : IWorkingContext
+    {
+        private readonly IDlcManager m_DlcManager;
+
+        public WorkingContext()
+        {
+            m_DlcManager = new DlcManager(this);
+        }
+
+        public IDlcManager DlcManager
+        {
+            get { return m_DlcManager; }
+        }
+
+        /// <summary>
+        /// This stand-in only has the root context.
+        /// </summary>
+        public IWorkingContext ParentWorkingContext
+        {
+            get { return null; }
+        }
+    }
+
+    /// <summary>
+    /// Keeps one DLC per class name, created from the assemblies of the application directory.
+    /// </summary>
+    public class DlcManager : IDlcManager
+    {
+        private readonly IWorkingContext m_WorkingContext;
+        private readonly Dictionary<string, IDlc> m_Dlcs = new Dictionary<string, IDlc>();
+
+        public DlcManager(IWorkingContext workingContext)
+        {
+            m_WorkingContext = workingContext;
+        }
+
+        public IDlc Load(string name)
+        {
+            return Load(name, true);
+        }
+
+        /// <summary>
+        /// The stand-in loads alike whatever the option says.
+        /// </summary>
+        public IDlc Load(string name, bool option)
+        {
+            IDlc dlc;
+            if (!m_Dlcs.TryGetValue(name, out dlc))
+            {
+                Type type = FindType(name);
+                if (type == null)
+                {
+                    return null;
+                }
+                dlc = (IDlc)Activator.CreateInstance(type);
+                dlc.Attach(m_WorkingContext);
+                dlc.PostAttach();
+                m_Dlcs[name] = dlc;
+            }
+            return dlc;
+        }
+
+        public void Unload(IDlc dlc)
+        {
+            if (m_Dlcs.Remove(dlc.ClassName))
+            {
+                dlc.PreDetach();
+                dlc.Detach();
+            }
+        }
+
+        private static Type FindType(string name)
+        {
+            foreach (string file in Directory.GetFiles(PlatformEnvironment.BinDirectory))
+            {
+                try
+                {
+                    Type type = Type.GetType(name + ", " + AssemblyName.GetAssemblyName(file).FullName);
+                    if (type != null)
+                    {
+                        return type;
+                    }
+                }
+                catch (BadImageFormatException)
+                {
+                    // not an assembly
+                }
+            }
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// The part all services of the stand-in share: a DLC attached to one working context.
+    /// </summary>
+    public abstract class Dlc : IDlc
+    {
+        private IWorkingContext m_WorkingContext;
+
+        public bool Attach(IWorkingContext workingContext)
+        {
+            m_WorkingContext = workingContext;
+            return true;
+        }
+
+        public virtual void PostAttach()
+        {
+        }
+
+        public void PreDetach()
+        {
+        }
+
+        public void Detach()
+        {
+            m_WorkingContext = null;
+        }
+
+        public IDlc Clone(IWorkingContext workingContext)
+        {
+            return null;
+        }
+
+        public IWorkingContext WorkingContext
+        {
+            get { return m_WorkingContext; }
+        }
+
+        public string ClassName
+        {
+            get { return GetType().FullName; }
+        }
+
+        public PreDetachResults CanUnload
+        {
+            get { return PreDetachResults.CanUnload; }
+        }
+    }
+}
+
+namespace Siemens.Automation.CommonServices
+{
+    public class BrowsableCollection : List<object>, IBrowsableCollection
+    {
+    }
+
+    public class Command : ICommand
+    {
+        private readonly string m_CommandID;
+        private readonly BrowsableCollection m_CommandObjects = new BrowsableCollection();
+
+        public Command(string commandId)
+        {
+            m_CommandID = commandId;
+            Arguments = new NameObjectCollection();
+        }
+
+        public string CommandID
+        {
+            get { return m_CommandID; }
+        }
+
+        public IBrowsableCollection CommandObjects
+        {
+            get { return m_CommandObjects; }
+        }
+
+        public NameObjectCollection Arguments { get; set; }
+        public IWorkingContext WorkingContext { get; set; }
+        public Exception CommandResult { get; set; }
+    }
+
+    public class CommandUIUpdate : ICommandUIUpdate
+    {
+        public bool Enabled { get; set; }
+    }
+
+    public class ProjectManager : Dlc, IProjectManager
+    {
+        public object CurrentProject { get; set; }
+    }
+
+    public class CommandProcessor : Dlc, ICommandProcessor
+    {
+        public ICommand CreateCommand(string commandId)
+        {
+            Command command = new Command(commandId);
+            command.WorkingContext = WorkingContext;
+            return command;
+        }
+
+        public ICommand ExecuteCommand(ICommand command)
+        {
+            ProjectManager projectManager = (ProjectManager)WorkingContext.DlcManager.Load("Siemens.Automation.CommonServices.ProjectManager");
+            switch (command.CommandID)
+            {
+                case "Application.CloseProject":
+                    projectManager.CurrentProject = null;
+                    break;
+                default:
+                    command.CommandResult = new NotSupportedException(command.CommandID);
+                    break;
+            }
+            return command;
+        }
+    }
+
+    /// <summary>
+    /// Settings in memory; the GUI language starts as the current UI culture.
+    /// </summary>
+    public class SettingsService : Dlc, ISettingsService
+    {
+        private readonly List<string> m_MetaDataFiles = new List<string>();
+        private readonly Dictionary<string, object> m_Settings = new Dictionary<string, object>
+        {
+            { "_PREDEFINED/LANGUAGE/CURRENT_GUI_LANGUAGE", CultureInfo.CurrentUICulture.Name }
+        };
+
+        public void AddMetaDataFile(string fileName, bool isPredefined)
+        {
+            m_MetaDataFiles.Add(fileName);
+        }
+
+        public object GetSetting(string name)
+        {
+            object value;
+            m_Settings.TryGetValue(name, out value);
+            return value;
+        }
+
+        public void SetSetting(string name, object value)
+        {
+            m_Settings[name] = value;
+        }
+    }
+}
+
+namespace Siemens.Automation.FrameApplication
+{
+    /// <summary>
+    /// The stand-in has no application frame window.
+    /// </summary>
+    public class WindowManager : Dlc, IWindowManager
+    {
+        public IWin32Window ApplicationFrameWindow
+        {
+            get { return null; }
+        }
+    }
+}
