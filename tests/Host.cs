@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Linq;
+using System.Runtime.ExceptionServices;
+using System.Threading;
 using System.Windows.Forms;
+using Timer = System.Windows.Forms.Timer;
 using Siemens.Automation.Basics;
 using Siemens.Automation.CommonServices;
 using Xunit;
@@ -17,6 +21,25 @@ namespace Tests
         public const string DialogTitle = "Convert a Classic Project";
 
         public static readonly IWorkingContext Context = new WorkingContext();
+
+        private static readonly BlockingCollection<Action> s_UiWork = new BlockingCollection<Action>();
+
+        /// <summary>
+        /// All windows of the tests live on one thread, as in the host.
+        /// </summary>
+        static Host()
+        {
+            Thread ui = new Thread(() =>
+            {
+                foreach (Action work in s_UiWork.GetConsumingEnumerable())
+                {
+                    work();
+                }
+            });
+            ui.IsBackground = true;
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+        }
 
         public static T Load<T>(string name)
         {
@@ -49,6 +72,31 @@ namespace Tests
         /// </summary>
         public static void Drive(Action start, params Func<bool>[] steps)
         {
+            Exception error = null;
+            using (ManualResetEvent done = new ManualResetEvent(false))
+            {
+                s_UiWork.Add(() =>
+                {
+                    try
+                    {
+                        DriveHere(start, steps);
+                    }
+                    catch (Exception e)
+                    {
+                        error = e;
+                    }
+                    done.Set();
+                });
+                done.WaitOne();
+            }
+            if (error != null)
+            {
+                ExceptionDispatchInfo.Capture(error).Throw();
+            }
+        }
+
+        private static void DriveHere(Action start, Func<bool>[] steps)
+        {
             int next = 0;
             Stopwatch watch = Stopwatch.StartNew();
             using (Timer timer = new Timer())
@@ -71,9 +119,15 @@ namespace Tests
             Assert.Equal(steps.Length, next);
         }
 
-        public static Form Window(string title)
+        public const string Picker = "Select a Step 7-Micro/WIN Classic Project";
+
+        /// <summary>
+        /// The visible window of that title, holding a button of that text when one is named.
+        /// </summary>
+        public static Form Window(string title, string button = null)
         {
-            return Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.Visible && form.Text == title);
+            return Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.Visible && form.Text == title
+                && (button == null || Find<Button>(form, b => b.Text == button) != null));
         }
 
         public static T Find<T>(Control parent, Func<T, bool> match) where T : Control
@@ -100,13 +154,27 @@ namespace Tests
         /// </summary>
         public static bool Click(string title, string button)
         {
-            Form window = Window(title);
+            Form window = Window(title, button);
             if (window == null)
             {
                 return false;
             }
             window.BeginInvoke(new Action(Find<Button>(window, b => b.Text == button).PerformClick));
             return true;
+        }
+
+        /// <summary>
+        /// Chooses the file in the picker, once it shows.
+        /// </summary>
+        public static bool Choose(string file)
+        {
+            Form picker = Window(Picker);
+            if (picker == null)
+            {
+                return false;
+            }
+            Find<ComboBox>(picker, box => box.Text == "").Text = file;
+            return Click(Picker, "Open");
         }
     }
 }

@@ -6,6 +6,7 @@ using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
+using System.Xml;
 using Siemens.Automation.Basics;
 using Siemens.Automation.Basics.Browsing;
 
@@ -210,11 +211,42 @@ namespace Siemens.Automation.CommonServices
                 case "Application.CloseProject":
                     projectManager.CurrentProject = null;
                     break;
+                case "Application.ShowView" when (string)command.Arguments["EditorID"] == "Global_Feedback":
+                    FeedbackContext feedback = (FeedbackContext)((IFeedbackService)WorkingContext.DlcManager.Load("Siemens.Automation.CommonServices.FeedbackService")).DefaultContext;
+                    feedback.Messages.ForEach(message => Console.WriteLine(message.TextString));
+                    break;
+                case "DataExchange.Import":
+                    try
+                    {
+                        Import(command.Arguments, projectManager);
+                    }
+                    catch (Exception e)
+                    {
+                        command.CommandResult = e;
+                    }
+                    break;
                 default:
                     command.CommandResult = new NotSupportedException(command.CommandID);
                     break;
             }
             return command;
+        }
+
+        /// <summary>
+        /// Imports the XML named by ImportSilent element by element, reporting the range and each
+        /// step, and opens the project it names.
+        /// </summary>
+        private static void Import(NameObjectCollection arguments, ProjectManager projectManager)
+        {
+            XmlDocument document = new XmlDocument();
+            document.Load((string)arguments["ImportSilent"]);
+            XmlNodeList elements = document.SelectNodes("//*");
+            ((DE_InitMinMaxValue)arguments["InitMinMaxValue"])(0, elements.Count);
+            for (int step = 1; step <= elements.Count; step++)
+            {
+                ((DE_CurrentValueChanged)arguments["CurrentValueChanged"])(step);
+            }
+            projectManager.CurrentProject = document.DocumentElement.GetAttribute("Name");
         }
     }
 
@@ -244,6 +276,66 @@ namespace Siemens.Automation.CommonServices
         public void SetSetting(string name, object value)
         {
             m_Settings[name] = value;
+        }
+    }
+
+    public class FeedbackService : Dlc, IFeedbackService
+    {
+        private readonly FeedbackContext m_DefaultContext = new FeedbackContext();
+
+        public IFeedbackContext DefaultContext
+        {
+            get { return m_DefaultContext; }
+        }
+    }
+
+    /// <summary>
+    /// Keeps the list of what was logged; a message for a message box shows in a modal one.
+    /// </summary>
+    public class FeedbackContext : IFeedbackContext
+    {
+        private readonly List<FeedbackMessage> m_Messages = new List<FeedbackMessage>();
+        private bool m_ShallAddToMessageList;
+
+        public List<FeedbackMessage> Messages
+        {
+            get { return m_Messages; }
+        }
+
+        public MultiLanguageString TitleMultiLanguageString { get; private set; }
+        public FeedbackMessage LastMessage { get; private set; }
+
+        public void SetTitle(string titleId, Type resourceType, object[] arguments)
+        {
+            TitleMultiLanguageString = new MultiLanguageString(titleId, resourceType);
+        }
+
+        public void Log(string serviceId, string messageId, DisplayStrategy displayStrategy, MessageCellParameters parameters)
+        {
+            string text = serviceId + "." + messageId;
+            if (parameters.Arguments != null)
+            {
+                text += ": " + string.Join(", ", parameters.Arguments);
+            }
+            LastMessage = new FeedbackMessage(text);
+            m_Messages.Add(LastMessage);
+            if (displayStrategy == DisplayStrategy.MessageBox)
+            {
+                System.Windows.Forms.MessageBox.Show(text, Convert.ToString(TitleMultiLanguageString));
+            }
+        }
+
+        public void SetShallAddToMessageList(bool addToMessageList)
+        {
+            m_ShallAddToMessageList = addToMessageList;
+        }
+
+        public void LogDirect(MessageClass messageClass, int serviceNumber, int messageNumber, MultiLanguageString header, object details, bool modal, object source)
+        {
+            if (m_ShallAddToMessageList)
+            {
+                m_Messages.Add(new FeedbackMessage(messageClass + " " + messageNumber + ": " + header));
+            }
         }
     }
 }

@@ -1,0 +1,134 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using Siemens.Automation.Basics;
+using Siemens.Automation.CommonServices;
+using Siemens.Automation.S7200Converter;
+using Xunit;
+
+namespace Tests
+{
+    public class ConversionTests
+    {
+        static FeedbackContext Feedback
+        {
+            get { return (FeedbackContext)Host.Load<IFeedbackService>("Siemens.Automation.CommonServices.FeedbackService").DefaultContext; }
+        }
+
+        [DllImport("libc")]
+        static extern int mkfifo(string path, int mode);
+
+        static string NewFile(string name)
+        {
+            return Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName, name);
+        }
+
+        static void ShowDialog(params Func<bool>[] steps)
+        {
+            Host.Drive(() => Host.Target.Execute(Host.Command(MigrationManagerDlc.ShowConverterDialogCommand)), steps);
+        }
+
+        [Fact]
+        public void ConvertRunsTheConverterImportsItsResultAndOpensTheProject()
+        {
+            string source = NewFile("Line7.mwp");
+            string xml = Path.ChangeExtension(source, ".xml");
+            File.WriteAllText(source, "project");
+            Host.Settings.SetSetting("_PREDEFINED/LANGUAGE/CURRENT_GUI_LANGUAGE", "fr-FR");
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            string imported = null;
+            int bar = 0;
+            try
+            {
+                ShowDialog(() => Host.Click(Host.DialogTitle, "Browse"),
+                    () => Host.Choose(source),
+                    () => Host.Click(Host.DialogTitle, "Convert"),
+                    () =>
+                    {
+                        if (Host.Window(Host.DialogTitle, "OK") == null)
+                        {
+                            return false;
+                        }
+                        imported = File.ReadAllText(xml);
+                        bar = Application.OpenForms.OfType<MigrationProgressBox>().Single().Value;
+                        return Host.Click(Host.DialogTitle, "OK");
+                    });
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+
+            Assert.Contains("<Project Name=\"Line7\" Language=\"fr-FR\">", imported);
+            Assert.Equal(1000, bar);
+            Assert.Equal("ConverterService.MigrationSuccessful", Feedback.LastMessage.TextString);
+            Assert.Contains("ConverterService.MigrationSuccessful", output.ToString());
+            Assert.Equal("Line7", Host.Projects.CurrentProject);
+            Assert.False(File.Exists(xml) || File.Exists(xml + ".log"));
+        }
+
+        [Fact]
+        public void ASourceGoneBeforeConvertGivesTheInvalidPathBoxAndNoConversion()
+        {
+            string source = NewFile("Moved.mwp");
+            File.WriteAllText(source, "project");
+            int logged = Feedback.Messages.Count;
+
+            ShowDialog(() => Host.Click(Host.DialogTitle, "Browse"),
+                () => Host.Choose(source),
+                () =>
+                {
+                    File.Delete(source);
+                    return Host.Click(Host.DialogTitle, "Convert");
+                },
+                () => Host.Click("", "OK"));
+
+            Assert.Null(Host.Projects.CurrentProject);
+            Assert.Equal(logged, Feedback.Messages.Count);
+        }
+
+        static MigrateProgressViewDlc RunConversion(string source, params Func<bool>[] steps)
+        {
+            MigrateProgressViewDlc progress = Host.Load<MigrateProgressViewDlc>("Siemens.Automation.S7200Converter.MigrateProgressViewDlc");
+            progress.MessageQueue = new ServerMessageQueue();
+            Host.Projects.CurrentProject = null;
+            Host.Drive(() => progress.ProgressBoxInit(source, "Project", Path.ChangeExtension(source, ".xml"), new NameObjectCollection()), steps);
+            return progress;
+        }
+
+        [Fact]
+        public void AConverterFailureGivesItsExitCodeAndTheTerminationMessage()
+        {
+            MigrateProgressViewDlc progress = RunConversion(NewFile("Unreadable.mwp"), () => Host.Click(Host.DialogTitle, "OK"));
+
+            Assert.Equal(2, progress.ConversionResult);
+            Assert.Equal("ConverterService.MigrationTerminateError", Feedback.LastMessage.TextString);
+            Assert.Null(Host.Projects.CurrentProject);
+        }
+
+        [Fact]
+        public void CancelDuringAConversionEndsItWithoutImport()
+        {
+            string source = NewFile("Slow.mwp");
+            mkfifo(source, 420); // rw-r--r--
+
+            MigrateProgressViewDlc progress = RunConversion(source,
+                () => Host.Click("S7-200 Classic Project Converter", "Cancel"),
+                () =>
+                {
+                    File.WriteAllText(source, "project");
+                    return true;
+                },
+                () => Host.Click(Host.DialogTitle, "OK"));
+
+            Assert.Equal(0, progress.ConversionResult);
+            Assert.Equal("ConverterService.MigrationTerminateError", Feedback.LastMessage.TextString);
+            Assert.Null(Host.Projects.CurrentProject);
+            Assert.False(File.Exists(Path.ChangeExtension(source, ".xml")));
+        }
+    }
+}
