@@ -46,7 +46,7 @@ namespace Tests
             {
                 ShowDialog(() => Host.Click(Host.DialogTitle, "Browse"),
                     () => Host.Choose(source),
-                    () => Host.Click(Host.DialogTitle, "Convert"),
+                    () => Host.Fields()?[0] == "Line7" && Host.Click(Host.DialogTitle, "Convert"),
                     () =>
                     {
                         if (Host.Window(Host.DialogTitle, "OK") == null)
@@ -82,6 +82,10 @@ namespace Tests
                 () => Host.Choose(source),
                 () =>
                 {
+                    if (Host.Fields()?[0] != "Moved")
+                    {
+                        return false;
+                    }
                     File.Delete(source);
                     return Host.Click(Host.DialogTitle, "Convert");
                 },

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
-using Timer = System.Windows.Forms.Timer;
 using Siemens.Automation.Basics;
 using Siemens.Automation.CommonServices;
 using Xunit;
@@ -67,19 +66,48 @@ namespace Tests
         }
 
         /// <summary>
-        /// Runs start, which shows modal windows, while a timer does each step once the step finds
-        /// its window; after 30 seconds it closes what is open, so a stuck test fails.
+        /// Runs start on the UI thread, where it shows modal windows, while a timer on another
+        /// thread does each step once the step finds its window; when a step fails, or after 30
+        /// seconds, it closes what is open, so a stuck test fails.
         /// </summary>
         public static void Drive(Action start, params Func<bool>[] steps)
         {
+            int next = 0;
+            int busy = 0;
             Exception error = null;
+            Stopwatch watch = Stopwatch.StartNew();
+            TimerCallback tick = delegate
+            {
+                if (Interlocked.Exchange(ref busy, 1) == 1)
+                {
+                    return;
+                }
+                try
+                {
+                    if (error == null && next < steps.Length && steps[next]())
+                    {
+                        next++;
+                    }
+                    else if (watch.Elapsed.TotalSeconds > 30)
+                    {
+                        CloseAll();
+                    }
+                }
+                catch (Exception e)
+                {
+                    error = e;
+                    CloseAll();
+                }
+                busy = 0;
+            };
+            using (new System.Threading.Timer(tick, null, 20, 20))
             using (ManualResetEvent done = new ManualResetEvent(false))
             {
                 s_UiWork.Add(() =>
                 {
                     try
                     {
-                        DriveHere(start, steps);
+                        start();
                     }
                     catch (Exception e)
                     {
@@ -93,30 +121,15 @@ namespace Tests
             {
                 ExceptionDispatchInfo.Capture(error).Throw();
             }
+            Assert.Equal(steps.Length, next);
         }
 
-        private static void DriveHere(Action start, Func<bool>[] steps)
+        private static void CloseAll()
         {
-            int next = 0;
-            Stopwatch watch = Stopwatch.StartNew();
-            using (Timer timer = new Timer())
+            foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
             {
-                timer.Interval = 20;
-                timer.Tick += delegate
-                {
-                    if (next < steps.Length && steps[next]())
-                    {
-                        next++;
-                    }
-                    else if (watch.Elapsed.TotalSeconds > 30)
-                    {
-                        Array.ForEach(Application.OpenForms.Cast<Form>().ToArray(), form => form.Close());
-                    }
-                };
-                timer.Start();
-                start();
+                form.BeginInvoke(new Action(form.Close));
             }
-            Assert.Equal(steps.Length, next);
         }
 
         public const string Picker = "Select a Step 7-Micro/WIN Classic Project";
@@ -149,18 +162,44 @@ namespace Tests
         }
 
         /// <summary>
-        /// Clicks the button of that text in the window of that title, once the window shows; after
-        /// the tick, since a timer doesn't tick again while its handler runs a modal window.
+        /// Clicks the button of that text in the window of that title, once the window shows, on
+        /// the window's own thread, after doing first there.
         /// </summary>
-        public static bool Click(string title, string button)
+        public static bool Click(string title, string button, Action<Form> first = null)
         {
             Form window = Window(title, button);
             if (window == null)
             {
                 return false;
             }
-            window.BeginInvoke(new Action(Find<Button>(window, b => b.Text == button).PerformClick));
+            window.BeginInvoke(new Action(() =>
+            {
+                if (first != null)
+                {
+                    first(window);
+                }
+                Find<Button>(window, b => b.Text == button).PerformClick();
+            }));
             return true;
+        }
+
+        /// <summary>
+        /// The dialog's name, path and whether Convert is enabled; null while the dialog doesn't
+        /// show or the picker shows over it.
+        /// </summary>
+        public static string[] Fields()
+        {
+            Form dialog = Window(DialogTitle);
+            if (dialog == null || Window(Picker) != null)
+            {
+                return null;
+            }
+            return new[]
+            {
+                Find<TextBox>(dialog, box => box.AccessibleName == "Edit_ProjectName").Text,
+                Find<TextBox>(dialog, box => box.AccessibleName == "Edit_Path").Text,
+                Find<Button>(dialog, button => button.Text == "Convert").Enabled.ToString()
+            };
         }
 
         /// <summary>
@@ -168,13 +207,7 @@ namespace Tests
         /// </summary>
         public static bool Choose(string file)
         {
-            Form picker = Window(Picker);
-            if (picker == null)
-            {
-                return false;
-            }
-            Find<ComboBox>(picker, box => box.Text == "").Text = file;
-            return Click(Picker, "Open");
+            return Click(Picker, "Open", picker => Find<ComboBox>(picker, box => box.Text == "").Text = file);
         }
     }
 }
