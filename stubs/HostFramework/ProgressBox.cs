@@ -1,5 +1,6 @@
 // Plain stand-in for the host framework's progress box: a form with a progress bar, its texts and
 // a Cancel button that only reports the click; closing is left to the owner.
+using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 
@@ -15,6 +16,7 @@ namespace Siemens.Automation.UI.Controls
         private readonly System.Windows.Forms.Label m_ProgressText = new System.Windows.Forms.Label();
         private readonly System.Windows.Forms.Label m_ProgressCoreText = new System.Windows.Forms.Label();
         private readonly System.Windows.Forms.Button m_CancelButton = new System.Windows.Forms.Button();
+        private bool m_ResultDeferred;
 
         public ProgressBox()
         {
@@ -69,6 +71,26 @@ namespace Siemens.Automation.UI.Controls
             {
                 CancelButtonClicked(this, e);
             }
+        }
+
+        /// <summary>
+        /// As a modal form under .NET: a result set while the box shows closes it only once the
+        /// current message is handled, and the box stays open when a FormClosing handler takes
+        /// the result back.
+        /// </summary>
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            DialogResult result = DialogResult;
+            if (Visible && result != DialogResult.None && !m_ResultDeferred)
+            {
+                m_ResultDeferred = true;
+                e.Cancel = true;
+                BeginInvoke(new Action(() => DialogResult = result));
+                return;
+            }
+            m_ResultDeferred = false;
+            base.OnFormClosing(e);
+            e.Cancel |= Visible && result != DialogResult.None && DialogResult == DialogResult.None;
         }
 
         public void BeginInit()
