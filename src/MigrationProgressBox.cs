@@ -249,8 +249,8 @@ namespace Siemens.Automation.S7200Converter
 
         /// <summary>
         /// Ignored once cancel has been clicked. Values are summed and scaled to 0..500 against the
-        /// bar maximum of 1000, not against the converter maximum. Example: a running sum of 400
-        /// gives 500*400/1000 = 200.
+        /// converter's maximum. Example: a running sum of 40 of a maximum of 100 gives
+        /// 500*40/100 = 200.
         /// </summary>
         public void IncreaseValue(int value) 
         {                        
@@ -268,7 +268,7 @@ namespace Siemens.Automation.S7200Converter
                 {
                     m_firstValueSum = m_firstValueSum + value;
                     long tmpValue = (long)m_firstPartSteps * m_firstValueSum;
-                    tmpValue = tmpValue / base.Maximum;
+                    tmpValue = tmpValue / m_firstReceivedMaximumSteps;
 
                     if (tmpValue < m_firstPartSteps)
                     {

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Siemens.Automation.Basics;
@@ -19,6 +20,11 @@ namespace Tests
 
         [DllImport("libc")]
         static extern int mkfifo(string path, int mode);
+
+        static MigrateProgressViewDlc Progress
+        {
+            get { return Host.Load<MigrateProgressViewDlc>("Siemens.Automation.S7200Converter.MigrateProgressViewDlc"); }
+        }
 
         static string NewFile(string name)
         {
@@ -97,7 +103,7 @@ namespace Tests
 
         static MigrateProgressViewDlc RunConversion(string source, params Func<bool>[] steps)
         {
-            MigrateProgressViewDlc progress = Host.Load<MigrateProgressViewDlc>("Siemens.Automation.S7200Converter.MigrateProgressViewDlc");
+            MigrateProgressViewDlc progress = Progress;
             progress.MessageQueue = new ServerMessageQueue();
             Host.Projects.CurrentProject = null;
             Host.Drive(() => progress.ProgressBoxInit(source, "Project", Path.ChangeExtension(source, ".xml"), new NameObjectCollection()), steps);
@@ -133,6 +139,62 @@ namespace Tests
             Assert.Equal("ConverterService.MigrationTerminateError", Feedback.LastMessage.TextString);
             Assert.Null(Host.Projects.CurrentProject);
             Assert.False(File.Exists(Path.ChangeExtension(source, ".xml")));
+        }
+
+        static bool Put(MigrateProgressViewDlc progress, params ServerMessage[] messages)
+        {
+            Array.ForEach(messages, progress.MessageQueue.Enqueue);
+            return true;
+        }
+
+        static ServerMessage Message(string serviceId, string messageId, params string[] arguments)
+        {
+            return new ServerMessage(MessageType.SetMessage, new object[] { serviceId, messageId, arguments });
+        }
+
+        [Fact]
+        public void TheMessageLoopScalesStepsLogsMessagesAndTakesAConverterCancel()
+        {
+            string source = NewFile("Held.mwp");
+            mkfifo(source, 420); // rw-r--r--
+            MigrationProgressBox box = null;
+            int[] bar = new int[2];
+            int logged = Feedback.Messages.Count;
+
+            MigrateProgressViewDlc progress = Progress;
+
+            RunConversion(source,
+                () => (box = Application.OpenForms.OfType<MigrationProgressBox>().FirstOrDefault(b => b.Visible)) != null
+                    && Put(progress, new ServerMessage(MessageType.SetMaxValue, 100), new ServerMessage(MessageType.SetStep, 40)),
+                () => (bar[0] = box.Value) > 0 && Put(progress, new ServerMessage(MessageType.SetStep, 100)),
+                () => (bar[1] = box.Value) > bar[0] && Put(progress,
+                    Message("ConverterService", "Magic.MigrationError", "OB1 not converted", "dropped"),
+                    Message("ConverterService", "Magic.MigrationWarning", "SBR0 renamed"),
+                    Message("ConverterService", "Magic.MigrationInformation", "INT0 kept"),
+                    Message("LibraryService", "Magic.MigrationWarning", "LIB1"),
+                    Message("ConverterService", "BlockConverted", "OB1")),
+                () => Feedback.Messages.Count == logged + 5 && Put(progress, Message("ConverterService", "MigrationCancel")),
+                () =>
+                {
+                    File.WriteAllText(source, "project");
+                    return true;
+                },
+                () => Host.Click(Host.DialogTitle, "OK"));
+
+            Assert.Equal(new[] { 200, 500 }, bar);
+            Assert.Equal(new[]
+            {
+                "Message 1000: Migration error: OB1 not converted",
+                "Warning 1001: Migration warning: SBR0 renamed",
+                "Info 1002: Migration info: INT0 kept",
+                "LibraryService.Magic.MigrationWarning: LIB1",
+                "ConverterService.BlockConverted: OB1",
+                "ConverterService.MigrationTerminateError"
+            }, Feedback.Messages.Skip(logged).Select(message => message.TextString));
+            UserLog log = (UserLog)typeof(MigrationProgressBox).GetField("m_Log", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+            Assert.Equal(new[] { "Migration Log", "LibraryService.Magic.MigrationWarning: LIB1", "ConverterService.BlockConverted: OB1" },
+                log.GetXmlLog().DocumentElement.ChildNodes.Cast<System.Xml.XmlElement>().Select(entry => entry.InnerText));
+            Assert.Null(Host.Projects.CurrentProject);
         }
     }
 }
