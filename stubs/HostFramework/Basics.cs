@@ -70,14 +70,7 @@ namespace Siemens.Automation.Basics
 
         public MultiLanguageString(string id, Type type)
         {
-            try
-            {
-                m_Text = new ResourceManager(type.FullName, type.Assembly).GetString(id) ?? id;
-            }
-            catch (MissingManifestResourceException)
-            {
-                m_Text = id;
-            }
+            m_Text = new ResourceManager(type.FullName, type.Assembly).GetString(id) ?? id;
         }
 
         public override string ToString()

@@ -117,7 +117,7 @@ namespace Siemens.Automation.Basics
             return true;
         }
 
-        public virtual void PostAttach()
+        public void PostAttach()
         {
         }
 
