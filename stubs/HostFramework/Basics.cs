@@ -16,7 +16,7 @@ namespace Siemens.Automation.Basics
     public interface IDlcManager
     {
         IDlc Load(string name);
-        IDlc Load(string name, bool create);
+        IDlc Load(string name, bool option);
         void Unload(IDlc dlc);
     }
 
