@@ -26,20 +26,10 @@ namespace Tests
             get { return Host.Load<MigrateProgressViewDlc>("Siemens.Automation.S7200Converter.MigrateProgressViewDlc"); }
         }
 
-        static string NewFile(string name)
-        {
-            return Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName, name);
-        }
-
-        static void ShowDialog(params Func<bool>[] steps)
-        {
-            Host.Drive(() => Host.Target.Execute(Host.Command(MigrationManagerDlc.ShowConverterDialogCommand)), steps);
-        }
-
         [Fact]
         public void ConvertRunsTheConverterImportsItsResultAndOpensTheProject()
         {
-            string source = NewFile("Line7.mwp");
+            string source = Host.NewFile("Line7.mwp");
             string xml = Path.ChangeExtension(source, ".xml");
             File.WriteAllText(source, "project");
             Host.Settings.SetSetting("_PREDEFINED/LANGUAGE/CURRENT_GUI_LANGUAGE", "fr-FR");
@@ -50,7 +40,7 @@ namespace Tests
             int bar = 0;
             try
             {
-                ShowDialog(() => Host.Click(Host.DialogTitle, "Browse"),
+                Host.ShowDialog(() => Host.Click(Host.DialogTitle, "Browse"),
                     () => Host.Choose(source),
                     () => Host.Fields()?[0] == "Line7" && Host.Click(Host.DialogTitle, "Convert"),
                     () =>
@@ -80,11 +70,11 @@ namespace Tests
         [Fact]
         public void ASourceGoneBeforeConvertGivesTheInvalidPathBoxAndNoConversion()
         {
-            string source = NewFile("Moved.mwp");
+            string source = Host.NewFile("Moved.mwp");
             File.WriteAllText(source, "project");
             int logged = Feedback.Messages.Count;
 
-            ShowDialog(() => Host.Click(Host.DialogTitle, "Browse"),
+            Host.ShowDialog(() => Host.Click(Host.DialogTitle, "Browse"),
                 () => Host.Choose(source),
                 () =>
                 {
@@ -113,7 +103,7 @@ namespace Tests
         [Fact]
         public void AConverterFailureGivesItsExitCodeAndTheTerminationMessage()
         {
-            MigrateProgressViewDlc progress = RunConversion(NewFile("Unreadable.mwp"), () => Host.Click(Host.DialogTitle, "OK"));
+            MigrateProgressViewDlc progress = RunConversion(Host.NewFile("Unreadable.mwp"), () => Host.Click(Host.DialogTitle, "OK"));
 
             Assert.Equal(2, progress.ConversionResult);
             Assert.Equal("ConverterService.MigrationTerminateError", Feedback.LastMessage.TextString);
@@ -123,7 +113,7 @@ namespace Tests
         [Fact]
         public void CancelDuringAConversionEndsItWithoutImport()
         {
-            string source = NewFile("Slow.mwp");
+            string source = Host.NewFile("Slow.mwp");
             mkfifo(source, 420); // rw-r--r--
 
             MigrateProgressViewDlc progress = RunConversion(source,
@@ -155,7 +145,7 @@ namespace Tests
         [Fact]
         public void TheMessageLoopScalesStepsLogsMessagesAndTakesAConverterCancel()
         {
-            string source = NewFile("Held.mwp");
+            string source = Host.NewFile("Held.mwp");
             mkfifo(source, 420); // rw-r--r--
             MigrationProgressBox box = null;
             int[] bar = new int[2];

@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
 using Siemens.Automation.Basics;
 using Siemens.Automation.CommonServices;
+using Siemens.Automation.S7200Converter;
 using Xunit;
 
 namespace Tests
@@ -63,6 +65,22 @@ namespace Tests
         public static ICommand Command(string commandId)
         {
             return Load<ICommandProcessor>("Siemens.Automation.CommonServices.CommandProcessor").CreateCommand(commandId);
+        }
+
+        /// <summary>
+        /// A path for a file of that name in a new folder of its own.
+        /// </summary>
+        public static string NewFile(string name)
+        {
+            return Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName, name);
+        }
+
+        /// <summary>
+        /// Sends the plug-in its ShowDialog command, as the example does, and drives the windows.
+        /// </summary>
+        public static void ShowDialog(params Func<bool>[] steps)
+        {
+            Drive(() => Target.Execute(Command(MigrationManagerDlc.ShowConverterDialogCommand)), steps);
         }
 
         /// <summary>
