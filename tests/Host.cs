@@ -26,7 +26,8 @@ namespace Tests
         private static readonly BlockingCollection<Action> s_UiWork = new BlockingCollection<Action>();
 
         /// <summary>
-        /// All windows of the tests live on one thread, as in the host.
+        /// All windows of the tests live on one thread, as in the host, which handles what is left
+        /// in its queue before each command.
         /// </summary>
         static Host()
         {
@@ -34,6 +35,7 @@ namespace Tests
             {
                 foreach (Action work in s_UiWork.GetConsumingEnumerable())
                 {
+                    Application.DoEvents();
                     work();
                 }
             });
