@@ -93,7 +93,7 @@ namespace Siemens.Automation.S7200Converter
             // m_Cancel
             // 
             this.m_Cancel.Anchor = (System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right);
-            this.m_Cancel.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.m_Cancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
             this.m_Cancel.Location = new System.Drawing.Point(413, 93);
             this.m_Cancel.Name = "m_Cancel";
             this.m_Cancel.Size = new System.Drawing.Size(73, 19);
