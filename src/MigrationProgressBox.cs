@@ -91,11 +91,20 @@ namespace Siemens.Automation.S7200Converter
                         ProgressText = new MultiLanguageString("Converting..").ToString();
                         this.Update();
 
-                        Import(simaticMLImportPath, workingContext, projectCreationArguments);
-
-                        SetSuccessMessage();
-                        Value = base.Maximum;
-                        this.Update();
+                        if (Import(simaticMLImportPath, workingContext, projectCreationArguments))
+                        {
+                            SetSuccessMessage();
+                            Value = base.Maximum;
+                            this.Update();
+                        }
+                        else
+                        {
+                            // A failed import ends with the termination message, as a failed
+                            // conversion does.
+                            this.Hide();
+                            ShowMessageBox("MigrationTerminateError", null, "ConverterService", "ID_ConversionTitle");
+                            this.Close();
+                        }
                     }
                     else
                     {
@@ -144,9 +153,9 @@ namespace Siemens.Automation.S7200Converter
 
         /// <summary>
         /// An empty path skips the import without an error. The import reports progress back
-        /// through OnInit and OnUpdate.
+        /// through OnInit and OnUpdate. Returns false when the import command reports an exception.
         /// </summary>
-        private void Import(object simaticMLImportPath, IWorkingContext workingContext, NameObjectCollection projectCreationArguments)
+        private bool Import(object simaticMLImportPath, IWorkingContext workingContext, NameObjectCollection projectCreationArguments)
         {
             string importPath = Convert.ToString(simaticMLImportPath);
 
@@ -168,18 +177,20 @@ namespace Siemens.Automation.S7200Converter
 
                 NameObjectCollection commandResultArguments = commandResult.Arguments;
                 Exception exception = commandResult.CommandResult;
+                return exception == null;
             }
+            return true;
         }
 
         /// <summary>
         /// Maps import progress onto steps 500..1000. Example: range 0..200 with value 100 gives
-        /// 500*100/200 + 500 = 750. OnInit must run first, because an equal minimum and maximum
-        /// divide by zero. The value is not offset by the minimum.
+        /// 500*100/200 + 500 = 750. The value is offset by the minimum; an equal minimum and
+        /// maximum count as a range of one.
         /// </summary>
         public void OnUpdate(int value)
         {
-            long tmpValue = (long)m_secondPartSteps * value;
-            tmpValue = tmpValue / (m_MaxPart2 - m_MinPart2);
+            long tmpValue = (long)m_secondPartSteps * (value - m_MinPart2);
+            tmpValue = tmpValue / Math.Max(1, m_MaxPart2 - m_MinPart2);
             tmpValue = tmpValue + m_firstPartSteps;
             if (tmpValue < base.Maximum)
             {

@@ -111,6 +111,25 @@ namespace Tests
         }
 
         [Fact]
+        public void AnImportThatFailsGivesTheTerminationMessageAndOpensNothing()
+        {
+            string source = Host.NewFile("Line9.mwp");
+            File.WriteAllText(source, "project");
+            string import = Host.NewFile("Line9.xml");
+            File.WriteAllText(import, "<Project Name=\"Line9\">"); // cut off
+            MigrateProgressViewDlc progress = Progress;
+            progress.MessageQueue = new ServerMessageQueue();
+            Host.Projects.CurrentProject = null;
+
+            Host.Drive(() => progress.ProgressBoxInit(source, "Line9", import, new NameObjectCollection()), () => Host.Click(Host.DialogTitle, "OK"));
+
+            Assert.Equal(0, progress.ConversionResult);
+            Assert.Equal("ConverterService.MigrationTerminateError", Feedback.LastMessage.TextString);
+            Assert.Null(Host.Projects.CurrentProject);
+            Assert.False(File.Exists(import));
+        }
+
+        [Fact]
         public void CancelDuringAConversionEndsItWithoutImport()
         {
             string source = Host.NewFile("Slow.mwp");
