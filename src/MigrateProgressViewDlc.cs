@@ -111,9 +111,9 @@ namespace Siemens.Automation.S7200Converter
 
         public void OnCancel(object sender, EventArgs e)
         {
-            if (CancelEvent !=null)
+            EventHandler tmpObj = CancelEvent; //For thread save (no deleting before calling the delegate)!
+            if (tmpObj !=null)
             {
-                EventHandler tmpObj = CancelEvent; //For thread save (no deleting before calling the delegate)!
                 tmpObj(this, e);
             }
         }
@@ -302,6 +302,7 @@ namespace Siemens.Automation.S7200Converter
                     }
 
                     m_conversionResult = migrationDLLProcess.ExitCode;
+                    migrationDLLProcess.Dispose();
                 }
             }
             catch(Exception)

@@ -272,9 +272,9 @@ namespace Siemens.Automation.S7200Converter
         protected virtual void OnMigrationNotify(MigrationNotifyEventArg e)
         {
             // Falls es ein Delegate für das Event gibt, dieses aufrufen.
-            if (MigrationNotify != null)
+            MigrationNotifyEventHandler handler = MigrationNotify;
+            if (handler != null)
             {
-                MigrationNotifyEventHandler handler = MigrationNotify;
                 handler(this, e);
             }
         }
@@ -410,8 +410,14 @@ namespace Siemens.Automation.S7200Converter
                 writer.Write(temp);
                 writer.Close();
 
-                RemotingConfiguration.Configure(tempFile, ensureSecurity);
-                File.Delete(tempFile);
+                try
+                {
+                    RemotingConfiguration.Configure(tempFile, ensureSecurity);
+                }
+                finally
+                {
+                    File.Delete(tempFile);
+                }
             }
             catch (Exception)
             {

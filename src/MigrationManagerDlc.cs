@@ -199,7 +199,9 @@ namespace Siemens.Automation.S7200Converter
             openFileDialog.Title = new MultiLanguageString("Select a Step 7-Micro/WIN Classic Project").ToString();
             openFileDialog.Filter = t_sFilter;
             openFileDialog.RestoreDirectory = true;
-            // The helper is disposed after the modal dialog returns, whichever button closed it.
+            // The picker and the helper are disposed after the modal dialog returns, whichever
+            // button closed it.
+            using (openFileDialog)
             using (InterceptHelper t_helper = new InterceptHelper())
             {
                 if (openFileDialog.ShowDialog() == DialogResult.OK)

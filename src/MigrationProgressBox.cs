@@ -316,8 +316,7 @@ namespace Siemens.Automation.S7200Converter
 
         /// <summary>
         /// Invoke throws InvalidOperationException while the window handle does not exist yet, so
-        /// it retries up to 5 times, 200 ms apart. The rethrow branch is never reached because the
-        /// counter is checked before it is decremented.
+        /// it tries up to 5 times, 200 ms apart, and rethrows the fifth failure.
         /// </summary>
         public void LogToFeedbackService(IWorkingContext workingContext, object[] objArray)
         {
@@ -334,7 +333,7 @@ namespace Siemens.Automation.S7200Converter
                 catch (System.InvalidOperationException)
                 {
                     // repeat, if the message handle is not valid yet.
-                    if (retryCount > 0)
+                    if (retryCount > 1)
                     {
                         retryCount--;                        
                         System.Threading.Thread.Sleep(200);
