@@ -136,6 +136,9 @@ namespace Tests
                     done.Set();
                 });
                 done.WaitOne();
+                // The step whose click ended start may not have counted itself yet: wait for it,
+                // and let no later tick run a step.
+                SpinWait.SpinUntil(() => Interlocked.CompareExchange(ref busy, 1, 0) == 0);
             }
             if (error != null)
             {
