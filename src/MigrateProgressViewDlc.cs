@@ -111,10 +111,10 @@ namespace Siemens.Automation.S7200Converter
 
         public void OnCancel(object sender, EventArgs e)
         {
-            EventHandler tmpObj = CancelEvent; //For thread save (no deleting before calling the delegate)!
-            if (tmpObj !=null)
+            EventHandler handler = CancelEvent; //For thread safety (no deleting before calling the delegate)!
+            if (handler !=null)
             {
-                tmpObj(this, e);
+                handler(this, e);
             }
         }
 
@@ -178,8 +178,7 @@ namespace Siemens.Automation.S7200Converter
 
             m_MigrationStatusProgressBox.CancelButtonClicked += new ProgressBox.CancelButtonClickedEventHandler(this.OnCancelMethod);
 
-            ParameterizedThreadStart ThreadStart = new ParameterizedThreadStart(DoMessageLoop);
-            Thread doMessageLoopThread = new Thread(ThreadStart);
+            Thread doMessageLoopThread = new Thread(new ParameterizedThreadStart(DoMessageLoop));
             doMessageLoopThread.Name = "MigrationDoLoop";
             doMessageLoopThread.IsBackground = true;
 
@@ -189,13 +188,12 @@ namespace Siemens.Automation.S7200Converter
 
             doMessageLoopThread.Start(parameters);
             
-            ParameterizedThreadStart ParameterizedThreadStart = new ParameterizedThreadStart(RunConverter);
-            Thread CallingThread = new Thread(ParameterizedThreadStart);
+            Thread converterThread = new Thread(new ParameterizedThreadStart(RunConverter));
 
-            CallingThread.IsBackground = true;
+            converterThread.IsBackground = true;
             NameObjectCollection commandArguments = new NameObjectCollection();
             commandArguments.Add("sourcePath", sourcePath);
-            CallingThread.Start(commandArguments);
+            converterThread.Start(commandArguments);
             
             IWin32Window parentWindow = null;
             IWindowManager windowManager = m_WorkingContext.DlcManager.Load("Siemens.Automation.FrameApplication.WindowManager", true) as IWindowManager;
@@ -229,14 +227,12 @@ namespace Siemens.Automation.S7200Converter
                 while (m_MessageQueue != null && m_MessageQueue.Count > 0)
                 {
                     ServerMessage messageToProcess = m_MessageQueue.Dequeue();
-                    MessageType currMassageType = messageToProcess.MessageType;
-                    switch (currMassageType)
+                    switch (messageToProcess.MessageType)
                     {
                         case MessageType.SetMaxValue:
                             m_MigrationStatusProgressBox.Maximum = Convert.ToInt32(messageToProcess.MessageObject);
                             break;
                         case MessageType.SetStep:
-                            int tmp = Convert.ToInt32(messageToProcess.MessageObject);
                             m_MigrationStatusProgressBox.IncreaseValue(Convert.ToInt32(messageToProcess.MessageObject));
                             break;
                         case MessageType.SetMessage:
@@ -277,32 +273,32 @@ namespace Siemens.Automation.S7200Converter
         /// </summary>
         private void RunConverter(object param)
         {
-			bool tmpCursor = Application.UseWaitCursor;
+			bool previousWaitCursor = Application.UseWaitCursor;
 			Application.UseWaitCursor = true;
             try
             {
-                Process migrationDLLProcess = new Process();
+                Process converterProcess = new Process();
                 string sourcePath = ((NameObjectCollection)param)["sourcePath"] as string;
                 string arguments = string.Format("\"{1}\" \"/c={0}\"",
                                                  MigrationManagerDlc.ISOLang,
                                                  (sourcePath ?? string.Empty).Replace("\"", string.Empty));                
-                migrationDLLProcess.StartInfo.Arguments = arguments;
-                migrationDLLProcess.StartInfo.FileName = PlatformEnvironment.BinDirectory + @"\converter.exe";
-                migrationDLLProcess.StartInfo.CreateNoWindow = true;
-                migrationDLLProcess.StartInfo.UseShellExecute = false;
-                if (migrationDLLProcess.Start() == false)
+                converterProcess.StartInfo.Arguments = arguments;
+                converterProcess.StartInfo.FileName = PlatformEnvironment.BinDirectory + @"\converter.exe";
+                converterProcess.StartInfo.CreateNoWindow = true;
+                converterProcess.StartInfo.UseShellExecute = false;
+                if (converterProcess.Start() == false)
                 {
                     m_conversionResult = 1;
                 }
                 else
                 {
-                    while(!migrationDLLProcess.HasExited)
+                    while(!converterProcess.HasExited)
                     {
                         Thread.Sleep(250);
                     }
 
-                    m_conversionResult = migrationDLLProcess.ExitCode;
-                    migrationDLLProcess.Dispose();
+                    m_conversionResult = converterProcess.ExitCode;
+                    converterProcess.Dispose();
                 }
             }
             catch(Exception)
@@ -313,7 +309,7 @@ namespace Siemens.Automation.S7200Converter
             // through m_conversionResult. Without this message the loop and ProgressBoxInit would
             // never finish.
             m_MessageQueue.Enqueue(new ServerMessage(MessageType.SetFinish, true));
-			Application.UseWaitCursor = tmpCursor;
+			Application.UseWaitCursor = previousWaitCursor;
         }
     }
 }
