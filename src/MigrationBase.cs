@@ -31,7 +31,7 @@ namespace Siemens.Automation.S7200Converter
         private string m_OutputCientFolderPath;
         private string m_ImportSimaticMLPath;
         private string m_binPath;
-        private IChannel m_ChannelName;
+        private IChannel m_Channel;
         private NameObjectCollection m_ProjectCreationArguments;
         protected string m_SourceProjectName = string.Empty;
         /// <summary>
@@ -70,7 +70,7 @@ namespace Siemens.Automation.S7200Converter
                 OnProgressFinishMethod(false);
             }
 
-            return TimeSpan.FromSeconds(0);
+            return TimeSpan.Zero;
         }
 
         #endregion Sponsor
@@ -205,7 +205,7 @@ namespace Siemens.Automation.S7200Converter
             {
                 m_MessageQueue.Enqueue(msg);
             }
-            MigrationBase.waitHandles[2].Set(); ;
+            MigrationBase.waitHandles[2].Set();
         }
 
         // OnProgressFinishMethod
@@ -358,13 +358,12 @@ namespace Siemens.Automation.S7200Converter
             {
                 // On the service side the ipc channel is looked up once and cached. If the name is
                 // "ipc", the installation counts as local.
-                if (m_ChannelName == null)
+                if (m_Channel == null)
                 {
-                    IChannel ipcChannel = ChannelServices.GetChannel("ipc");
-                    m_ChannelName = ipcChannel;
+                    m_Channel = ChannelServices.GetChannel("ipc");
                 }
 
-                if (m_ChannelName != null && m_ChannelName.ChannelName == "ipc")
+                if (m_Channel != null && m_Channel.ChannelName == "ipc")
                 {
                     m_IsLocalServerInstalation = true;
                 }
@@ -391,23 +390,23 @@ namespace Siemens.Automation.S7200Converter
         /// </summary>
         private void ConfigureRemoting(string filepath, bool ensureSecurity)
         {
-            string temp = string.Empty;
+            string configText = string.Empty;
             try
             {
                 StreamReader reader = new StreamReader(filepath);
-                temp = reader.ReadToEnd();
+                configText = reader.ReadToEnd();
                 reader.Close();
 
 
 
-                string newName = Guid.NewGuid().ToString();
+                string pipeName = Guid.NewGuid().ToString();
                 Regex regex = new Regex("%pipename%");
-                temp = regex.Replace(temp, newName);
+                configText = regex.Replace(configText, pipeName);
 
                 string tempFile = Path.GetTempFileName();
 
                 StreamWriter writer = new StreamWriter(tempFile);
-                writer.Write(temp);
+                writer.Write(configText);
                 writer.Close();
 
                 try
@@ -431,14 +430,14 @@ namespace Siemens.Automation.S7200Converter
             IChannel ipcChannel = ChannelServices.GetChannel("ipc");
             if (ipcChannel != null)
             {
-                m_ChannelName = ipcChannel;
+                m_Channel = ipcChannel;
             }
 
             // A config that references the ipc channel template means the service runs on this
             // machine. ShowConnectionError picks its message text from this flag.
-            if (temp != null)
+            if (configText != null)
             {
-                if (temp.Contains("ref=\"ipc\""))
+                if (configText.Contains("ref=\"ipc\""))
                 {
                     m_IsLocalServerInstalation = true;
                 }
