@@ -134,10 +134,10 @@ namespace Siemens.Automation.S7200Converter
             {
                 // The import file and its ".log" companion are temporary and are deleted on every
                 // path, including when the import throws.
-                string strDir = simaticMLImportPath.ToString();
-                string logFile = strDir + ".log";
-                if (File.Exists(strDir))
-                { File.Delete(strDir); }
+                string importFile = simaticMLImportPath.ToString();
+                string logFile = importFile + ".log";
+                if (File.Exists(importFile))
+                { File.Delete(importFile); }
                 if (File.Exists(logFile))
                 {
                     File.Delete(logFile);
@@ -172,12 +172,9 @@ namespace Siemens.Automation.S7200Converter
                 commandArguments["CurrentValueChanged"] = CallUpdate;
                 commandArguments.Add("ProjectCreationArguments", projectCreationArguments);
                 importCommand.Arguments = commandArguments;
-                ICommand commandResult = null;
-                commandResult = cmdProc.ExecuteCommand(importCommand);
+                ICommand commandResult = cmdProc.ExecuteCommand(importCommand);
 
-                NameObjectCollection commandResultArguments = commandResult.Arguments;
-                Exception exception = commandResult.CommandResult;
-                return exception == null;
+                return commandResult.CommandResult == null;
             }
             return true;
         }
@@ -189,7 +186,7 @@ namespace Siemens.Automation.S7200Converter
         /// </summary>
         public void OnUpdate(int value)
         {
-            long tmpValue = (long)m_secondPartSteps * (value - m_MinPart2);
+            long tmpValue = m_secondPartSteps * (value - m_MinPart2);
             tmpValue = tmpValue / Math.Max(1, m_MaxPart2 - m_MinPart2);
             tmpValue = tmpValue + m_firstPartSteps;
             if (tmpValue < base.Maximum)
@@ -235,8 +232,8 @@ namespace Siemens.Automation.S7200Converter
 
 
         /// <summary>
-        /// The title MultiLanguageString locals go unused; the title is set through SetTitle. The
-        /// return value is always "Common.CANCEL".
+        /// objectArray goes unused; the title is set through SetTitle. The return value is always
+        /// "Common.CANCEL".
         /// </summary>
         public string ShowMessageBox(string msgId, object[] objectArray, string feedbackServiceId, string titleId)
         {
@@ -244,10 +241,6 @@ namespace Siemens.Automation.S7200Converter
 
             if (feedbackContext != null)
             {
-                MultiLanguageString title = feedbackContext.TitleMultiLanguageString;
-                MultiLanguageString titleMLS = new MultiLanguageString(titleId);
-                MessageCellParameters parameters = new MessageCellParameters(null, objectArray);
-
                 feedbackContext.SetTitle(titleId, typeof(Siemens.Automation.Conversion.UiPlugin.Conversion), new object[0]);
 
                 feedbackContext.Log(feedbackServiceId, msgId, DisplayStrategy.MessageBox, new MessageCellParameters(null, "", false, null));
@@ -390,21 +383,20 @@ namespace Siemens.Automation.S7200Converter
         {
             if (objArray == null)
             {
-                throw new ArgumentNullException("objArr");
+                throw new ArgumentNullException("objArray");
             }
 
-            object[] obj = objArray as object[];
             string serviceID = "";
             string messageID = "";
             string[] arguments = null;
 
             // Only a three-element array of service ID, message ID and arguments is decoded; any
             // other shape is logged with empty IDs.
-            if (null != obj && 3 == obj.Length)
+            if (null != objArray && 3 == objArray.Length)
             {
-                serviceID = obj[0] as string;
-                messageID = obj[1] as string;
-                arguments = obj[2] as string[];
+                serviceID = objArray[0] as string;
+                messageID = objArray[1] as string;
+                arguments = objArray[2] as string[];
             }
 
             m_WorkingContext = workingContext;

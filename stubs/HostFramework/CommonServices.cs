@@ -80,14 +80,9 @@ namespace Siemens.Automation.CommonServices
 
     public class MessageCellParameters
     {
-        public MessageCellParameters(object source, object[] arguments)
+        public MessageCellParameters(object source, string text, bool isLink, object[] arguments)
         {
             Arguments = arguments;
-        }
-
-        public MessageCellParameters(object source, string text, bool isLink, object[] arguments)
-            : this(source, arguments)
-        {
         }
 
         internal object[] Arguments { get; private set; }
@@ -105,7 +100,6 @@ namespace Siemens.Automation.CommonServices
 
     public interface IFeedbackContext
     {
-        MultiLanguageString TitleMultiLanguageString { get; }
         void SetTitle(string titleId, Type resourceType, object[] arguments);
         void Log(string serviceId, string messageId, DisplayStrategy displayStrategy, MessageCellParameters parameters);
         FeedbackMessage LastMessage { get; }
