@@ -22,8 +22,8 @@ namespace Siemens.Automation.S7200Converter
     /// </summary>
     internal class MigrationManagerDlc : MigrationBase, IDlc, ICommandTarget
     {
-        const String IsStartCommand = "Migration.Start";
-        const String IsConfigurateCommand = "Migration.Configure";
+        const String StartCommand = "Migration.Start";
+        const String ConfigureCommand = "Migration.Configure";
         public const String ShowConverterDialogCommand = "S7200Converter.ShowDialog";
         public const String ShowFileDialogCommand = "Migration.ShowFileDialog";
         public const String GetClassicProjectTitleCommand = "Migration.GetClassicProjectTitle";
@@ -92,14 +92,14 @@ namespace Siemens.Automation.S7200Converter
             ICoreObject coreObject = null;
             // Unlike GetDeviceFromICommand, this indexes CommandObjects[0] without checking for
             // null or empty, so it must only be called with a command known to carry an object.
-            IBrowsable Browsable = command.CommandObjects[0] as IBrowsable;
+            IBrowsable browsable = command.CommandObjects[0] as IBrowsable;
 
-            if (Browsable != null)
+            if (browsable != null)
             {
                 // Follows the relation from the controller target to its hidden controller target.
                 // Only the first related object is used, and null is returned when none exists.
                 IBrowsableCollection browsableCollection =
-                                Browsable.GetRelatedObjects
+                                browsable.GetRelatedObjects
                                 (
                                 new string[] { "Siemens.Simatic.HwConfiguration.DomainContext.ControllerTargetDCToHiddenControllerTarget" },
                                 null, null, null, 0
@@ -206,8 +206,7 @@ namespace Siemens.Automation.S7200Converter
             {
                 if (openFileDialog.ShowDialog() == DialogResult.OK)
                 {
-                    string t_sResult = openFileDialog.FileName;
-                    return t_sResult;
+                    return openFileDialog.FileName;
                 }
             }
             // Returns null when the user cancels or closes the picker.
