@@ -311,8 +311,7 @@ namespace Siemens.Automation.S7200Converter
         {
             if (InvokeRequired)
             {
-                ImportDelegate before = new ImportDelegate(Import);
-                Invoke(before);
+                Invoke(new ImportDelegate(Import));
             }
             else
             {
@@ -324,16 +323,13 @@ namespace Siemens.Automation.S7200Converter
 
                 NameObjectCollection args = new NameObjectCollection();
                 
-               string sourcePath = Path.Combine(m_SourcePathTextBox.Text, this.m_SourceProjectNameTextBox.Text) + ".xml";
-                args["ImportSilent"] = sourcePath;
+               string importPath = Path.Combine(m_SourcePathTextBox.Text, this.m_SourceProjectNameTextBox.Text) + ".xml";
+                args["ImportSilent"] = importPath;
 
                 args["ProjectCreationArguments"] = m_ProjectCreationArguments;
                 importCmd.Arguments = args;
 
-                ICommand argCommands = importProcessor.ExecuteCommand(importCmd);
-
-                NameObjectCollection arg = argCommands.Arguments;
-                object importedDevice = argCommands.CommandResult;
+                importProcessor.ExecuteCommand(importCmd);
             }
         }
 
