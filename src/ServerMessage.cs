@@ -49,12 +49,12 @@ namespace Siemens.Automation.S7200Converter
         /// <summary>
         /// Enqueue the specified message at the tail of the queue.
         /// </summary>
-        /// <param name="OneMessage">The message to add.</param>
-        public void Enqueue(ServerMessage OneMessage)
+        /// <param name="message">The message to add.</param>
+        public void Enqueue(ServerMessage message)
         {
-            lock(MyLoc)
+            lock(m_Lock)
             {
-                base.Enqueue(OneMessage);
+                base.Enqueue(message);
             }
         }
 
@@ -63,22 +63,22 @@ namespace Siemens.Automation.S7200Converter
         /// </summary>
         public ServerMessage Dequeue()
         {
-            ServerMessage OneMessage = null;
+            ServerMessage message = null;
 
-            lock(MyLoc)
+            lock(m_Lock)
             {
                 // Throws InvalidOperationException when the queue is empty, so callers must know a
                 // message is waiting.
-                OneMessage = base.Dequeue();
+                message = base.Dequeue();
             }
 
-            return OneMessage;
+            return message;
         }
 
         /// <summary>
         /// The lock object is private, so no outside code can take this lock.
         /// </summary>
-        private object MyLoc = new Object();
+        private object m_Lock = new Object();
     }
 
 

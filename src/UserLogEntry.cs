@@ -23,16 +23,16 @@ namespace Siemens.Automation.S7200Converter
 
         public XmlDocument AppendToLog(XmlDocument doc)
         {
-            XmlElement LogEntry = doc.CreateElement("LogEntry");
-            LogEntry.InnerText = m_Text;
+            XmlElement logEntry = doc.CreateElement("LogEntry");
+            logEntry.InnerText = m_Text;
             if (m_Attribute != null)
                 foreach (KeyValuePair<String, String> attr in m_Attribute)
-                    LogEntry.SetAttribute(attr.Key, attr.Value);
+                    logEntry.SetAttribute(attr.Key, attr.Value);
 
             // Every entry is appended straight under the document element, so nesting becomes
             // order rather than depth: the heading comes first, then each child followed by its
             // own children.
-            doc.DocumentElement.AppendChild(LogEntry);
+            doc.DocumentElement.AppendChild(logEntry);
             foreach (UserLogEntry entry in m_Child)
                 entry.AppendToLog(doc);
 
