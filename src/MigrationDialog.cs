@@ -375,7 +375,7 @@ namespace Siemens.Automation.S7200Converter
         {
             this.BackColor = ThemeManager.Instance.GetTheme().Color.PortalContent;
             this.m_SourceBox.MultiLanguageText = new MultiLanguageString("Please select a project file:");
-            this.m_SourceBox.Font = new Font(this.m_SourceBox.Font.FontFamily, 10.25f, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point,((System.Byte)(0)));
+            this.m_SourceBox.Font = new Font(this.m_SourceBox.Font.FontFamily, 10.25f, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, 0);
             this.m_SourceProjectNameLabel.MultiLanguageText = new MultiLanguageString("Name:");            
             this.m_SourcePathLabel.MultiLanguageText = new MultiLanguageString("Path:");            
             this.m_Migrate.MultiLanguageText = new MultiLanguageString("Convert");
