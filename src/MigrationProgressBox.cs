@@ -166,10 +166,8 @@ namespace Siemens.Automation.S7200Converter
                 importCommand.WorkingContext = workingContext;
                 NameObjectCollection commandArguments = new NameObjectCollection();
                 commandArguments["ImportSilent"] = importPath;
-                DE_InitMinMaxValue CallInit = new DE_InitMinMaxValue(OnInit);
-                commandArguments["InitMinMaxValue"] = CallInit;
-                DE_CurrentValueChanged CallUpdate = new DE_CurrentValueChanged(OnUpdate);
-                commandArguments["CurrentValueChanged"] = CallUpdate;
+                commandArguments["InitMinMaxValue"] = new DE_InitMinMaxValue(OnInit);
+                commandArguments["CurrentValueChanged"] = new DE_CurrentValueChanged(OnUpdate);
                 commandArguments.Add("ProjectCreationArguments", projectCreationArguments);
                 importCommand.Arguments = commandArguments;
                 ICommand commandResult = cmdProc.ExecuteCommand(importCommand);
