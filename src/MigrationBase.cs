@@ -349,9 +349,7 @@ namespace Siemens.Automation.S7200Converter
 
             if (RemotingConfiguration.ApplicationName != ApplicationName)
             {
-                Configuration config = Configuration.ConfigurationObject;
-
-                m_binPath = config.ApplicationDirectory;
+                m_binPath = Configuration.ConfigurationObject.ApplicationDirectory;
                 ConfigureRemoting(Path.Combine(m_binPath, ConfigFileName), false);
             }
             else

@@ -133,7 +133,7 @@ namespace Siemens.Automation.S7200Converter
                 if (cmdprocessor != null)
                 {
                     ICommand cmd = cmdprocessor.CreateCommand("Application.CloseProject");
-                    cmd = cmdprocessor.ExecuteCommand(cmd);
+                    cmdprocessor.ExecuteCommand(cmd);
                 }
             }
 
@@ -243,7 +243,7 @@ namespace Siemens.Automation.S7200Converter
             // The device lookup result is not used; the command ends up enabled in every case.
             updateUI.Enabled = false;
 
-            ICoreObject t_Device = GetDeviceFromICommand(command);
+            GetDeviceFromICommand(command);
 
             updateUI.Enabled = true;
 
