@@ -296,18 +296,18 @@ namespace Siemens.Automation.CommonServices
     {
         private readonly List<FeedbackMessage> m_Messages = new List<FeedbackMessage>();
         private bool m_ShallAddToMessageList;
+        private MultiLanguageString m_Title;
 
         public List<FeedbackMessage> Messages
         {
             get { return m_Messages; }
         }
 
-        public MultiLanguageString TitleMultiLanguageString { get; private set; }
         public FeedbackMessage LastMessage { get; private set; }
 
         public void SetTitle(string titleId, Type resourceType, object[] arguments)
         {
-            TitleMultiLanguageString = new MultiLanguageString(titleId, resourceType);
+            m_Title = new MultiLanguageString(titleId, resourceType);
         }
 
         public void Log(string serviceId, string messageId, DisplayStrategy displayStrategy, MessageCellParameters parameters)
@@ -321,7 +321,7 @@ namespace Siemens.Automation.CommonServices
             m_Messages.Add(LastMessage);
             if (displayStrategy == DisplayStrategy.MessageBox)
             {
-                System.Windows.Forms.MessageBox.Show(text, Convert.ToString(TitleMultiLanguageString));
+                System.Windows.Forms.MessageBox.Show(text, Convert.ToString(m_Title));
             }
         }
 
